@@ -17,9 +17,7 @@ using Microsoft.Win32;
 using System.Drawing;
 using Emgu.CV;
 using Emgu.CV.CvEnum;
-using Emgu.CV.Features2D;
 using Emgu.CV.Structure;
-using Emgu.CV.Util;
 using Emgu.CV.Cvb;
 using OfficeOpenXml;
 using VAP_GUI.Helpers;
@@ -360,7 +358,7 @@ namespace VAP_GUI
             double mappedY = ImageHelper.MapValue(y, sourceImage.ActualHeight, viewModel.Capture.Height);
             switch (viewModel.GenerateZoomImage(mappedX, mappedY))
             {
-                case ZoomImageResult.Success:
+                case ZoomImageResult.OK:
                     // A WPF window cannot be shown again after Close, so a closed preview is
                     // replaced with a new one.
                     if (ImagePreview == null || ImagePreview.IsClosed)
@@ -430,11 +428,13 @@ namespace VAP_GUI
             if (viewModel.BWMode)
             {
                 ThresholdBW.ThresholdBW thresholdWindow = new ThresholdBW.ThresholdBW(viewModel);
+                thresholdWindow.Closed += ThresholdWindow_Closed;
                 thresholdWindow.ShowDialog();
             }
             else
             {
                 ThresholdView.ThresholdView thresholdWindow = new ThresholdView.ThresholdView(viewModel);
+                thresholdWindow.Closed += ThresholdWindow_Closed;
                 thresholdWindow.ShowDialog();
             }
         }

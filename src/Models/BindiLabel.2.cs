@@ -13,23 +13,29 @@ namespace VAP_GUI.Models
     /// A named marker placed over the video image. X and Y are kept as given, and Margin places the
     /// marker in the view.
     /// </summary>
-    public class BindiLabel : BaseViewModel.BaseViewModel
+    public partial class BindiLabel : BaseViewModel.BaseViewModel
     {
         private string name = "";
         private double x = 0.0;
         private double y = 0.0;
         private bool enabled = true;
+        private double width = 0.0;
+        private double height = 0.0;
         private Thickness margin = new Thickness();
 
         public string Name { get => name; set => Set(ref name, value); }
         public double X { get => x; set => Set(ref x, value); }
         public double Y { get => y; set => Set(ref y, value); }
         public bool Enabled { get => enabled; set => Set(ref enabled, value); }
+        public double Width { get => width; set => Set(ref width, value); }
+        public double Height { get => height; set => Set(ref height, value); }
 
         public Thickness Margin { get => margin; set => Set(ref margin, value); }
 
         /// <summary>
-        /// Each property setter raises PropertyChanged, including during construction.
+        /// Each property setter raises PropertyChanged, including during construction. Width and
+        /// Height keep their defaults here; the caller sets the margin afterwards from the
+        /// displayed panel size.
         /// </summary>
         public BindiLabel(string name, double x = 0, double y = 0, Thickness _margin = new Thickness())
         {

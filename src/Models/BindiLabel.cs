@@ -4,22 +4,8 @@ using System.Windows;
 
 namespace VAP_GUI.Models
 {
-    public class BindiLabel : BindingObject
+    public partial class BindiLabel
     {
-        private bool enabled = false;
-
-        public bool Enabled { 
-            get {
-                return enabled;
-            }
-
-            set {
-                enabled = value;
-                OnPropertyChanged("Enabled");
-            }
-
-        }
-
         public override bool Equals(object obj)
         {
             // Equality covers the name, position, size and margin plus whatever the base class
@@ -50,18 +36,6 @@ namespace VAP_GUI.Models
             hashCode = hashCode * -1521134295 + Height.GetHashCode();
             hashCode = hashCode * -1521134295 + Margin.GetHashCode();
             return hashCode;
-        }
-
-        /// <summary>
-        /// Width and Height keep their defaults here; the caller sets the margin afterwards from
-        /// the displayed panel size.
-        /// </summary>
-        public BindiLabel(string label, double x, double y, Thickness margin)
-        {
-            this.Name = label;
-            this.Margin = margin;
-            this.X = x;
-            this.Y = y;
         }
     }
 }

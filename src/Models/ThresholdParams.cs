@@ -2,7 +2,6 @@ using Emgu.CV;
 using Emgu.CV.Cvb;
 using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
-using Emgu.Util;
 using System;
 using System.CodeDom;
 using System.CodeDom.Compiler;

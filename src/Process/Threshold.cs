@@ -12,7 +12,6 @@ using Emgu.CV;
 using Emgu.CV.Cvb;
 using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
-using Emgu.Util;
 
 using VAP_GUI.Helpers;
 using VAP_GUI.Models;

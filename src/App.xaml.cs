@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace VAP_GUI
+{
+    public partial class App : Application
+    {
+    }
+}
