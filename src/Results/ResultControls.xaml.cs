@@ -349,12 +349,15 @@ namespace VAP_GUI.Results
                     switch (RoundingTypeSelectorD.SelectedIndex)
                     {
                         case 0:
+                            selectedRounding_displacement = "Nearest Digit";
                             estimated_displacement_rounded = Rounding.NearestDigit(estimated_displacement, decimal_precision_displacement);
                             break;
                         case 1:
+                            selectedRounding_displacement = "Hysteresis";
                             estimated_displacement_rounded = Rounding.HysteresisRounding(estimated_displacement, lowOffset_displacement, hiOffset_displacement, decimal_precision_displacement);
                             break;
                         default:
+                            selectedRounding_displacement = "None";
                             estimated_displacement_rounded = Rounding.NoRounding(estimated_displacement);
                             break;
                     }
