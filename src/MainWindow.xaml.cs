@@ -56,6 +56,7 @@ namespace VAP_GUI
         {
             InitializeComponent();
             DataContext = viewModel;
+            ReadConfig();
         }
 
         /// <summary>
