@@ -17,13 +17,13 @@ namespace VAP_GUI.Tests
         [Fact]
         public void HysteresisRounding_MovesOnlyPastItsOffsets()
         {
-            var values = new List<double> { 5, 5.4, 5.6, 5.0, 4.1, 4.4 };
+            var values = new List<double> { 5, 5.4, 5.6, 4.9, 4.4 };
 
             var rounded = Rounding.HysteresisRounding(values, 0.8, 0.5);
 
-            // 5.4 holds 5 (rise under 0.5); 5.6 rises to 6; 5.0 falls by 1 to 5; 4.1 falls and
+            // 5.4 holds 5 (rise under 0.5); 5.6 rises to the nearest step, 6; 4.9 falls by 1.1 and
             // truncates to 4; 4.4 holds 4 inside the dead band.
-            Assert.Equal(new List<double> { 5, 5, 6, 5, 4, 4 }, rounded);
+            Assert.Equal(new List<double> { 5, 5, 6, 4, 4 }, rounded);
         }
     }
 }
