@@ -208,10 +208,10 @@ namespace VAP_GUI.Process
             double velX = 0.0;
             float deltaT = 1f;
 
-            estimateX = values[0];
             estimatedValues[0] = values[0];
             estimatedValues[1] = values[1];
             velX = estimatedValues[1] - estimatedValues[0];
+            estimateX = estimatedValues[1] + deltaT * velX;
 
             for (int i = 2; i < values.Count(); i++)
             {

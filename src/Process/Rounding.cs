@@ -13,7 +13,7 @@ namespace VAP_GUI.Process
         /// Nearest rounding function based around precision.
         /// </summary>
         public static List<double> NearestDigit(List<double> values, double precision = 1.0) =>
-                values.Select(val => (precision * Math.Truncate((val / precision) + 0.5))).ToList();
+                values.Select(val => (precision * Math.Floor((val / precision) + 0.5))).ToList();
 
         /// <summary>
         /// This is only to keep the normal the same as the others when having no rounding selected.
@@ -32,7 +32,7 @@ namespace VAP_GUI.Process
             List<double> tempValues = values.Select(v => v).ToList();
             // The first value seeds the held level by plain nearest rounding; an empty list throws
             // here.
-            tempValues[0] = Math.Truncate(newValues[0] + 0.5);
+            tempValues[0] = Math.Floor(newValues[0] + 0.5);
             double current = tempValues[0];
             double highoffset = hiOffset / precision;
             for (int i = 1; i < values.Count; i++)
@@ -41,7 +41,7 @@ namespace VAP_GUI.Process
                 // rises keep the held value.
                 if (newValues[i] - current >= highoffset)
                 {
-                    current = Math.Truncate(newValues[i] + 0.5);
+                    current = Math.Floor(newValues[i] + 0.5);
                     tempValues[i] = current;
                 }
                 else if (current - newValues[i] >= lowOffset / precision)

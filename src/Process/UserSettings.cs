@@ -84,11 +84,11 @@ namespace VAP_GUI.Process
         public static UserSettings SettingsLoader(string _path, List<List<double>> detectedValues)
         {
             UserSettings st = new UserSettings();
-            // All videos are assumed to have as many values as the first; an empty outer list
-            // throws here, outside the try block.
+            // The global range spans the first video's values, and each video's own range spans
+            // its own; an empty outer list throws here, outside the try block.
             int size = detectedValues.FirstOrDefault().Count;
             st.GlobalTrimm = new TrimmOption(size);
-            st.TrimmOptions = detectedValues.Select(d => new TrimmOption(size)).ToList();
+            st.TrimmOptions = detectedValues.Select(d => new TrimmOption(d.Count)).ToList();
             // The extension is appended only when missing, so "run" and "run.xlsx" load the same
             // file.
             string path = _path.EndsWith(".xlsx") ? _path : _path + ".xlsx";

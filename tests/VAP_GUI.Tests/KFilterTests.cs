@@ -20,7 +20,7 @@ namespace VAP_GUI.Tests
                 new object[] { 10, 20, 50, 60 },
                 new object[] { 12, 21, 50, 60 },
                 new object[] { -1, -1, 51, 61 },
-                new object[] { 16, 23, 52, 62 },
+                new object[] { 17, 23, 52, 62 },
             };
             using (var package = new ExcelPackage())
             {
@@ -35,16 +35,16 @@ namespace VAP_GUI.Tests
             var results = new KFilter(path, false).processFile();
 
             Assert.Equal(headers, results.headers);
-            // Alpha 0.2 and beta 0.5: the lost frame takes the prediction, 10, and the next
-            // estimate moves a fifth of the way from the prediction 12 towards 16.
-            Assert.Equal(new List<double> { 10, 12, 10, 16 }, results.detectedValues[0]);
-            Assert.Equal(new[] { 10, 12, 10, 12.8 }, results.filteredValues[0], new Tolerance());
+            // Alpha 0.2 and beta 0.5: the lost frame takes the prediction 12 + 2 = 14, and the next
+            // estimate moves a fifth of the way from the prediction 16 towards 17.
+            Assert.Equal(new List<double> { 10, 12, 14, 17 }, results.detectedValues[0]);
+            Assert.Equal(new[] { 10, 12, 14, 16.2 }, results.filteredValues[0], new Tolerance());
             Assert.Equal(4, results.filteredValues.Count);
             using (var package = new ExcelPackage(new FileInfo(path)))
             {
                 var filtered = package.Workbook.Worksheets["KalmanFiltered"];
                 Assert.Equal("Bindi 2 Y", filtered.Cells[1, 4].GetValue<string>());
-                Assert.Equal(12.8, filtered.Cells[5, 1].GetValue<double>(), 9);
+                Assert.Equal(16.2, filtered.Cells[5, 1].GetValue<double>(), 9);
             }
             File.Delete(path);
         }

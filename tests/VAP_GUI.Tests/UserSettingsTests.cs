@@ -11,7 +11,7 @@ namespace VAP_GUI.Tests
     public class UserSettingsTests
     {
         private static readonly List<List<double>> detected =
-            Enumerable.Range(0, 2).Select(i => Enumerable.Repeat(1.0, 10).ToList()).ToList();
+            new[] { 10, 6 }.Select(count => Enumerable.Repeat(1.0, count).ToList()).ToList();
 
         /// <summary>
         /// Writes a results workbook, with a Settings sheet holding the values in column 2 in the
@@ -45,8 +45,7 @@ namespace VAP_GUI.Tests
             Assert.Equal(new[] { 3, 8 }, new[] { settings.GlobalTrimm.Start, settings.GlobalTrimm.End });
             Assert.Equal(0, settings.DisplacementRounding.SelectedIndex);
             Assert.Equal(new[] { 2.0, 0.3, 0.9 }, new[] { settings.DisplacementRounding.Precision, settings.DisplacementRounding.HiOffset, settings.DisplacementRounding.LowOffset });
-            Assert.All(settings.TrimmOptions, trim => Assert.Equal(10, trim.MaxSize));
-            Assert.Equal(2, settings.TrimmOptions.Count);
+            Assert.Equal(new[] { 10, 6 }, settings.TrimmOptions.Select(trim => trim.MaxSize));
             File.Delete(path);
         }
 
@@ -61,6 +60,8 @@ namespace VAP_GUI.Tests
             Assert.Equal(0.2, settings.FilterWeight);
             Assert.Equal(1.0, settings.FilterRounding.Precision);
             Assert.Equal(new[] { 1, 10 }, new[] { settings.GlobalTrimm.Start, settings.GlobalTrimm.End });
+            // Each video's trim range spans its own values.
+            Assert.Equal(new[] { 10, 6 }, settings.TrimmOptions.Select(trim => trim.End));
             File.Delete(path);
         }
 
