@@ -217,6 +217,11 @@ namespace VAP_GUI
                 int lostCount = lost.Find(c => c > maxLostBindiCount);
                 if (lostCount > 0)
                 {
+                    img.Dispose();
+                    frame.Dispose();
+                    grayImg.Dispose();
+                    blobDetector.Dispose();
+                    capture.Dispose();
                     return false;
                 }
                 foreach (var blob in validBlobs)
@@ -331,6 +336,11 @@ namespace VAP_GUI
                 int lostCount = lost.Find(c => c > maxLostBindiCount);
                 if (lostCount > 0)
                 {
+                    img.Dispose();
+                    frame.Dispose();
+                    grayImg.Dispose();
+                    blobDetector.Dispose();
+                    capture.Dispose();
                     return false;
                 }
                 foreach (var blob in validBlobs)
@@ -505,7 +515,7 @@ namespace VAP_GUI
         }
         private void Detector_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            StartDetector();
+            StartDetector(0, offset);
         }
 
         /// <summary>
@@ -584,7 +594,7 @@ namespace VAP_GUI
             // The file base name is the full video path, extension included, followed directly by
             // a yyyy-MM-dd-HH-mm-ss stamp. StoreValues and RunFilter add ".xlsx" to it.
             dataPath = viewModel.Path + timeStamp;
-            bool result = bwMode ? Detect_bindis_BW(frameCount, false, 0):Detect_bindis(frameCount, false, 0);
+            bool result = bwMode ? Detect_bindis_BW(frameCount, false, offset):Detect_bindis(frameCount, false, offset);
             if (!result)
             {
                 System.Windows.MessageBox.Show("Too many points lost. Please reconfigure the threshold", "Detection Error");
@@ -708,6 +718,8 @@ namespace VAP_GUI
             catch (Exception e)
             {
                 System.Windows.MessageBox.Show(e.Message);
+                // Ends the detector thread's chain, so tracking is not offered on an unsaved file.
+                StopDetector();
             }
         }
 

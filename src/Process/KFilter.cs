@@ -21,7 +21,7 @@ namespace VAP_GUI.Process
         {
             // The .xlsx extension is added only when it is missing.
             this.path = _path.EndsWith(".xlsx") ? _path : _path + ".xlsx";
-            KalmanGainsFile = bw_mode ? KFilter.KalmanGainsPathBW : KFilter.KalmanGainsPathBW;
+            KalmanGainsFile = bw_mode ? KFilter.KalmanGainsPathBW : KFilter.KalmanGainsPath;
         }
 
         /// <summary>
@@ -118,12 +118,13 @@ namespace VAP_GUI.Process
         /// </summary>
         public KFilterResults processFile()
         {
+            ExcelPackage package = null, kalmanGainsPackage = null;
             try
             {
                 var file = new FileInfo(path);
-                var package = new ExcelPackage(file);
+                package = new ExcelPackage(file);
                 var kalmanGains_file = new FileInfo(KalmanGainsFile);
-                var kalmanGainsPackage = new ExcelPackage(kalmanGains_file);
+                kalmanGainsPackage = new ExcelPackage(kalmanGains_file);
 
 
                 foreach (string str in sheetList)
@@ -149,8 +150,8 @@ namespace VAP_GUI.Process
                 int detectedColumns = detectedSheet.Dimension.Columns;
                 int gainRows = gains.Dimension.Rows;
                 int gainColumns = gains.Dimension.Columns;
-                int termRows = gains.Dimension.Rows;
-                int termColumns = gains.Dimension.Columns;
+                int termRows = terms.Dimension.Rows;
+                int termColumns = terms.Dimension.Columns;
 
 
                 for (int col = 1; col <= detectedColumns; col++)
@@ -190,6 +191,8 @@ namespace VAP_GUI.Process
             }
             catch (Exception e)
             {
+                package?.Dispose();
+                kalmanGainsPackage?.Dispose();
                 throw e;
             }
         }

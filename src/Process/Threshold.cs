@@ -88,6 +88,7 @@ namespace VAP_GUI.Process
                 if (thresholdThread.IsAlive)
                 {
                     thresholdThread.Abort();
+                    thresholdThread.Join();
                 }
             }
         }
@@ -171,7 +172,7 @@ namespace VAP_GUI.Process
                             // thread.
                             var temp = ImageHelper.ToBitmapSource(frame);
                             temp.Freeze();
-                            Dispatcher.CurrentDispatcher.Invoke(() => viewModel.LeftImage = temp);
+                            Application.Current.Dispatcher.Invoke(() => viewModel.LeftImage = temp);
                         }
 
                         Image<Bgr, byte> inputImage = frame.ToImage<Bgr, byte>(false);
@@ -180,7 +181,7 @@ namespace VAP_GUI.Process
                         Image<Gray, byte> grayImage = inputImage.InRange(new Bgr(0, viewModel.LowGreen, 0), new Bgr(255, viewModel.HiGreen, 255));
                         // Two dilation passes grow each spot so that nearby fragments merge into
                         // one blob before detection.
-                        grayImage = grayImage.Dilate(2);
+                        grayImage._Dilate(2);
                         uint numbBlobs = detector.Detect(grayImage, blobs);
                         // Blobs outside MinArea..MaxArea are removed from the collection itself.
                         blobs.FilterByArea(viewModel.MinArea, viewModel.MaxArea);
@@ -215,12 +216,13 @@ namespace VAP_GUI.Process
                         {
                             var temp = ImageHelper.ToBitmapSource(redImage);
                             temp.Freeze();
-                            Dispatcher.CurrentDispatcher.Invoke(() => viewModel.RightImage = temp);
+                            Application.Current.Dispatcher.Invoke(() => viewModel.RightImage = temp);
                         }
 
                         redImage.Dispose();
                         frame.Dispose();
                         grayImage.Dispose();
+                        inputImage.Dispose();
                     }
                 }
             }
@@ -261,9 +263,11 @@ namespace VAP_GUI.Process
                         {
                             // The edge response is shown inverted, so edges appear dark on a light
                             // background.
-                            var temp = ImageHelper.ToBitmapSource((255 - image));
+                            var inverted = 255 - image;
+                            var temp = ImageHelper.ToBitmapSource(inverted);
+                            inverted.Dispose();
                             temp.Freeze();
-                            Dispatcher.CurrentDispatcher.Invoke(() => viewModel.LeftImage = temp);
+                            Application.Current.Dispatcher.Invoke(() => viewModel.LeftImage = temp);
                         }
 
                         // Keeps pixels from 255 - LowGray up to HiGray. LowGray 55 with HiGray 255
@@ -286,7 +290,8 @@ namespace VAP_GUI.Process
                         // The blobs are detected again from the drawn outlines. The area limits
                         // are not applied to this second result.
                         blobs.Clear();
-                        numbBlobs = detector.Detect(redImage.Convert<Gray, byte>(), blobs);
+                        using (var outlines = redImage.Convert<Gray, byte>())
+                            numbBlobs = detector.Detect(outlines, blobs);
                         ICollection<CvBlob> resultingBlobs = blobs.Values;
 
                         if (viewModel.UseRatioFilter)
@@ -299,6 +304,7 @@ namespace VAP_GUI.Process
                         }
                         // The kept blobs are filled in white (thickness -1), so the right image is
                         // a plain mask of the final blobs.
+                        redImage.Dispose();
                         redImage = new Image<Bgr, Byte>(resImage.Size);
                         foreach (CvBlob bindi in resultingBlobs)
                         {
@@ -309,12 +315,13 @@ namespace VAP_GUI.Process
                         {
                             var temp = ImageHelper.ToBitmapSource(redImage);
                             temp.Freeze();
-                            Dispatcher.CurrentDispatcher.Invoke(() => viewModel.RightImage = temp);
+                            Application.Current.Dispatcher.Invoke(() => viewModel.RightImage = temp);
                         }
 
                         redImage.Dispose();
                         frame.Dispose();
                         resImage.Dispose();
+                        image.Dispose();
                     }
                 }
             }
@@ -330,11 +337,13 @@ namespace VAP_GUI.Process
         /// <returns></returns>
         public Mat getFrame(int position = 0)
         {
-            // Reading advances the position, so a following QueryFrame returns position + 1. The
-            // result is null past the end of the video.
-            capture.SetCaptureProperty(CapProp.PosFrames, position);
-            var frame = capture.QueryFrame();
-            return frame;
+            // A capture of its own is read, since the worker moves the shared one and disposes it
+            // when it finishes. The result is null past the end of the video.
+            using (var frameCapture = new VideoCapture(path, VideoCapture.API.Any))
+            {
+                frameCapture.SetCaptureProperty(CapProp.PosFrames, position);
+                return frameCapture.QueryFrame();
+            }
         }
 
         /// <summary>

@@ -430,8 +430,8 @@ namespace VAP_GUI.Results
                     var headerLabels = new List<string>() { "Smoothing Type", "Window Size", "Filter constant", "Rounding Type", "Rounding Precision", "Rounding HiOffset", "Rounding LowOffset", "TrimStart", "TrimEnd", "Rounding Type Displacement", "Rounding Precision Displacement", "Rounding HiOffset Displacement", "Rounding LowOffset Displacement" };
                     Settings_Worksheet.Cells[1, 1].LoadFromArrays(headerLabels.Select(val => new object[] { val }));
 
-                    // This sheet is not deleted first, so an existing sheet is written over in
-                    // place and any older, longer columns keep their extra cells.
+                    // An existing sheet is cleared before it is written, so older, longer columns
+                    // leave no extra cells.
                     sheetName = "Smoothed";
                     try
                     {
@@ -443,6 +443,7 @@ namespace VAP_GUI.Results
 
                     }
                     ExcelWorksheet Smoothed_Worksheet = excelPackage.Workbook.Worksheets[sheetName];
+                    Smoothed_Worksheet.Cells.Clear();
 
                     for (int i = 0; i < smoothed.Count; i++)
                     {

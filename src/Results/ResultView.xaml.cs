@@ -44,7 +44,7 @@ namespace VAP_GUI.Results
             var displacementPane = new GraphPane();
 
             // Настройка графика
-            kalmanPane.Title.Text = "Displacement";
+            displacementPane.Title.Text = "Displacement";
             displacementPane.YAxis.Title.Text = "Value";
             displacementPane.XAxis.Title.Text = "Frame";
 

@@ -269,7 +269,8 @@ namespace VAP_GUI.ViewModels
                 if (PickingCentroids && mappedX > delta && mappedY > delta && Capture.Width - mappedX > 2 * delta && Capture.Height - mappedY > 2 * delta)
                 {
                     var rect = new Rectangle((int)(Math.Truncate(mappedX +0.5) - delta),(int)(Math.Truncate(mappedY + 0.5) - delta), 2 * delta + 1, 2 * delta + 1);
-                    using (var test = Frame.ToImage<Bgr, Byte>(false).GetSubRect(rect))
+                    using (var frameImage = Frame.ToImage<Bgr, Byte>(false))
+                    using (var test = frameImage.GetSubRect(rect))
                     {
                         // Scales the patch by 2*ZoomLevel+1, an odd factor, so the centre pixel
                         // maps to a whole block that the crosshair lines run through.

@@ -493,8 +493,7 @@ namespace VAP_GUI.ViewModels
             }
         }
         /// <summary>
-        /// Replacing the collection does not move the change handler, so edits to the new
-        /// collection no longer raise CurrentList notifications.
+        /// Replacing the collection moves the change handler to the new collection.
         /// </summary>
         public System.Collections.ObjectModel.ObservableCollection<BindiLabel> CurrentList
         {
@@ -504,7 +503,9 @@ namespace VAP_GUI.ViewModels
             }
             set
             {
+                currentList.CollectionChanged -= Observable_CollectionChanged;
                 currentList = value;
+                currentList.CollectionChanged += Observable_CollectionChanged;
                 OnPropertyChanged("CurrentList");
             }
         }
