@@ -1,41 +1,73 @@
-using System;
-using System.Collections.Generic;
+using Emgu.CV.CvEnum;
+using Emgu.CV.Structure;
+
 using System.Windows;
+
+using VAP_GUI.Helpers;
+using VAP_GUI.BaseViewModel;
+
 
 namespace VAP_GUI.Models
 {
-    public partial class BindiLabel
+    /// <summary>
+    /// A named marker placed over the video image. X and Y are kept as given, and Margin places the
+    /// marker in the view.
+    /// </summary>
+    public partial class BindiLabel : BaseViewModel.BaseViewModel
     {
-        public override bool Equals(object obj)
-        {
-            // Equality covers the name, position, size and margin plus whatever the base class
-            // compares, so two labels at the same spot with different names are distinct.
-            var point = obj as BindiLabel;
-            return point != null &&
-                     base.Equals(obj) &&
-                     Name == point.Name &&
-                     X == point.X &&
-                     Y == point.Y &&
-                     Width == point.Width &&
-                     Height == point.Height &&
-                     Margin.Equals(point.Margin);
-        }
+        private string name = "";
+        private double x = 0.0;
+        private double y = 0.0;
+        private bool enabled = true;
+        private double width = 0.0;
+        private double height = 0.0;
+        private Thickness margin = new Thickness();
+
+        public string Name { get => name; set => Set(ref name, value); }
+        public double X { get => x; set => Set(ref x, value); }
+        public double Y { get => y; set => Set(ref y, value); }
+        public bool Enabled { get => enabled; set => Set(ref enabled, value); }
+        public double Width { get => width; set => Set(ref width, value); }
+        public double Height { get => height; set => Set(ref height, value); }
+
+        public Thickness Margin { get => margin; set => Set(ref margin, value); }
 
         /// <summary>
-        /// Combines the same fields Equals compares, keeping equal labels on equal hashes; the
-        /// multiply wraps in unchecked arithmetic rather than throwing.
+        /// Each property setter raises PropertyChanged, including during construction. Width and
+        /// Height keep their defaults here; the caller sets the margin afterwards from the
+        /// displayed panel size.
         /// </summary>
-        public override int GetHashCode()
+        public BindiLabel(string name, double x = 0, double y = 0, Thickness _margin = new Thickness())
         {
-            var hashCode = -1455274179;
-            hashCode = hashCode * -1521134295 + base.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Name);
-            hashCode = hashCode * -1521134295 + X.GetHashCode();
-            hashCode = hashCode * -1521134295 + Y.GetHashCode();
-            hashCode = hashCode * -1521134295 + Width.GetHashCode();
-            hashCode = hashCode * -1521134295 + Height.GetHashCode();
-            hashCode = hashCode * -1521134295 + Margin.GetHashCode();
-            return hashCode;
+            this.Name = name;
+            this.Margin = _margin;
+            this.X = x;
+            this.Y = y;
         }
+
+        public BindiLabel()
+        {}
+
+        /// <summary>
+        /// Updates the Thickness object to re-position the Bindi Label in the GUI 
+        /// </summary>
+        /// <param name="width"></param>
+        /// <param name="height"></param>
+        /// <param name="sizeX"></param>
+        /// <param name="sizeY"></param>
+        /// <param name="offsetX"></param>
+        /// <param name="offsetY"></param>
+        public Thickness UpdateMargin(double width, double height, double sizeX, double sizeY, double offsetX = 0d, double offsetY = 0d)
+        {
+            // X and Y go through ImageHelper.MapValue with the given sizes, and the offsets are
+            // added afterwards. Only left and top are set. The result is returned and is not
+            // stored in Margin.
+            var temp_x = ImageHelper.MapValue(x, width, sizeX);
+            var temp_y = ImageHelper.MapValue(y, height, sizeY);
+            return new Thickness(temp_x + offsetX, temp_y + offsetY, 0, 0); 
+        }
+
+
+
     }
 }
