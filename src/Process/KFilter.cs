@@ -167,15 +167,15 @@ namespace VAP_GUI.Process
                     var detectedRange = detectedSheet.Cells[2, col, detectedRows, col];
                     var castedDetected = detectedRange.Select(cell => cell.GetValue<double>()).ToList();
 
-                    var errorRange = terms.Cells[2, col, termRows, col];
-                    var castedErrors = errorRange.Select(cell => cell.GetValue<double>()).ToList();
+                    var betaRange = terms.Cells[2, col, termRows, col];
+                    var castedBetas = betaRange.Select(cell => cell.GetValue<double>()).ToList();
 
-                    var gainRange = gains.Cells[2, col, gainRows, col];
-                    var gainErrors = gainRange.Select(cell => cell.GetValue<double>()).ToList();
+                    var alphaRange = gains.Cells[2, col, gainRows, col];
+                    var castedAlphas = alphaRange.Select(cell => cell.GetValue<double>()).ToList();
 
 
                     // Filtering
-                    List<double> filtered = runKalmanFilter(castedDetected, gainErrors, castedErrors);
+                    List<double> filtered = runKalmanFilter(castedDetected, castedAlphas, castedBetas);
                     filteredSheet.Cells[2, col].LoadFromArrays(filtered.Select(val => new object[] { val }));
 
                     this.results.headers.Add(header);

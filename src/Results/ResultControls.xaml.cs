@@ -533,8 +533,8 @@ namespace VAP_GUI.Results
             this.RoundingInfoD.Content = "Rounding (for displacement): " + selectedRounding_displacement;
             this.TrimValueLabel.Content = "Current value: " + settings.GlobalTrimm.Start;
             // Sets the global start box to the smallest start among all trim options.
-            int currentMax = settings.TrimmOptions.Min(o => o.Start);
-            GlobalStartInput.Text = currentMax.ToString();
+            int currentMin = settings.TrimmOptions.Min(o => o.Start);
+            GlobalStartInput.Text = currentMin.ToString();
         }
 
         private void VectorLength_TextChanged(object sender, TextChangedEventArgs e)

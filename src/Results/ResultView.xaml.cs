@@ -61,35 +61,35 @@ namespace VAP_GUI.Results
             var xAxis = new List<double>();
 
             // Кастомный выбор трима
-            var trimmedKalman = new List<List<double>>();
+            var trimmedValues = new List<List<double>>();
             // Seven lists are created, but only slots 0 to 5 are filled below.
-            trimmedKalman.Add(new List<double>());
-            trimmedKalman.Add(new List<double>());
-            trimmedKalman.Add(new List<double>());
-            trimmedKalman.Add(new List<double>());
-            trimmedKalman.Add(new List<double>());
-            trimmedKalman.Add(new List<double>());
-            trimmedKalman.Add(new List<double>());
+            trimmedValues.Add(new List<double>());
+            trimmedValues.Add(new List<double>());
+            trimmedValues.Add(new List<double>());
+            trimmedValues.Add(new List<double>());
+            trimmedValues.Add(new List<double>());
+            trimmedValues.Add(new List<double>());
+            trimmedValues.Add(new List<double>());
 			// Start is 1-based, so Start - 1 is the first list slot, and End works as an exclusive
 			// 0-based bound. For Start 3 and End 5, slots 2 to 4 are read and frames 3 to 5 are
 			// plotted. The trim option of the first column of the pair governs both columns.
 			for (int i  = settings.TrimmOptions[2 * index].Start - 1; i < settings.TrimmOptions[2 * index].End; i++)
             {
-                kalmanValue = smoothedValues[2 * index][i];
-                smoothedValue = kalmanValues[2 * index][i];
-                kalmanValue_smooth = smoothedValues[2 * index + 1][i];
-                smoothedValue_smooth = kalmanValues[2 * index + 1][i];
+                smoothedValue = smoothedValues[2 * index][i];
+                kalmanValue = kalmanValues[2 * index][i];
+                smoothedValue_smooth = smoothedValues[2 * index + 1][i];
+                kalmanValue_smooth = kalmanValues[2 * index + 1][i];
                 roundedValue = roundedValues[2 * index][i];
                 roundedValue_smooth = roundedValues[2 * index + 1][i];
 
-                trimmedKalman[0].Add(kalmanValue);
-                trimmedKalman[1].Add(smoothedValue);
+                trimmedValues[0].Add(smoothedValue);
+                trimmedValues[1].Add(kalmanValue);
 
-                trimmedKalman[2].Add(kalmanValue_smooth);
-                trimmedKalman[3].Add(smoothedValue_smooth);
+                trimmedValues[2].Add(smoothedValue_smooth);
+                trimmedValues[3].Add(kalmanValue_smooth);
 
-                trimmedKalman[4].Add(roundedValue);
-                trimmedKalman[5].Add(roundedValue_smooth);
+                trimmedValues[4].Add(roundedValue);
+                trimmedValues[5].Add(roundedValue_smooth);
 
                 // The list slot is shifted back to a 1-based frame number so the x values match
                 // the trim settings.
@@ -98,17 +98,17 @@ namespace VAP_GUI.Results
 
             // Добавление данных в кривую
             // Graph 1
-            kalmanPane.AddCurve("Kalman Estimated", xAxis.ToArray(), trimmedKalman[1].ToArray(), Color.Blue, SymbolType.None);
-            var curve = kalmanPane.AddCurve("Smoothed", xAxis.ToArray(), trimmedKalman[0].ToArray(), Color.Red, SymbolType.None);
-            var roundness = kalmanPane.AddCurve("Rounded", xAxis.ToArray(), trimmedKalman[4].ToArray(), Color.Black, SymbolType.None);
+            kalmanPane.AddCurve("Kalman Estimated", xAxis.ToArray(), trimmedValues[1].ToArray(), Color.Blue, SymbolType.None);
+            var curve = kalmanPane.AddCurve("Smoothed", xAxis.ToArray(), trimmedValues[0].ToArray(), Color.Red, SymbolType.None);
+            var roundness = kalmanPane.AddCurve("Rounded", xAxis.ToArray(), trimmedValues[4].ToArray(), Color.Black, SymbolType.None);
             curve.Line.Width = 2f;
             curve.Line.StepType = StepType.ForwardStep;
             roundness.Line.StepType = StepType.ForwardStep;
 
             // Graph 2
-            smoothedPane.AddCurve("Kalman Estimated", xAxis.ToArray(), trimmedKalman[3].ToArray(), Color.Blue, SymbolType.None);
-            var curve_smooth = smoothedPane.AddCurve("Smoothed", xAxis.ToArray(), trimmedKalman[2].ToArray(), Color.Red, SymbolType.None);
-            var roundness_smooth = smoothedPane.AddCurve("Rounded", xAxis.ToArray(), trimmedKalman[5].ToArray(), Color.Black, SymbolType.None);
+            smoothedPane.AddCurve("Kalman Estimated", xAxis.ToArray(), trimmedValues[3].ToArray(), Color.Blue, SymbolType.None);
+            var curve_smooth = smoothedPane.AddCurve("Smoothed", xAxis.ToArray(), trimmedValues[2].ToArray(), Color.Red, SymbolType.None);
+            var roundness_smooth = smoothedPane.AddCurve("Rounded", xAxis.ToArray(), trimmedValues[5].ToArray(), Color.Black, SymbolType.None);
             curve_smooth.Line.Width = 2f;
             curve_smooth.Line.StepType = StepType.ForwardStep;
             roundness_smooth.Line.StepType = StepType.ForwardStep;

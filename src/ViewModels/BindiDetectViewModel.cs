@@ -183,7 +183,7 @@ namespace VAP_GUI.ViewModels
         {
             CvBlobs blobs = new CvBlobs();
 
-            CvBlobDetector bldtr = new CvBlobDetector();
+            CvBlobDetector blobDetector = new CvBlobDetector();
 
             NamingLabels = false;
             validList = CurrentList.Where((label) => label.Enabled).ToList();
@@ -232,7 +232,7 @@ namespace VAP_GUI.ViewModels
                 croppedImg._Erode(1);
             }
 
-            uint count = bldtr.Detect(croppedImg,blobs);
+            uint count = blobDetector.Detect(croppedImg,blobs);
 
             // For each marker, picks the nearest blob whose centroid lies within 11 pixels on both
             // axes; markers with no such blob are dropped.
@@ -270,11 +270,11 @@ namespace VAP_GUI.ViewModels
                 {
                     var rect = new Rectangle((int)(Math.Truncate(mappedX +0.5) - delta),(int)(Math.Truncate(mappedY + 0.5) - delta), 2 * delta + 1, 2 * delta + 1);
                     using (var frameImage = Frame.ToImage<Bgr, Byte>(false))
-                    using (var test = frameImage.GetSubRect(rect))
+                    using (var patch = frameImage.GetSubRect(rect))
                     {
                         // Scales the patch by 2*ZoomLevel+1, an odd factor, so the centre pixel
                         // maps to a whole block that the crosshair lines run through.
-                        using (var resized = test.Resize((this.ZoomLevel * 2) + 1, Inter.Nearest))
+                        using (var resized = patch.Resize((this.ZoomLevel * 2) + 1, Inter.Nearest))
                         {
                             var hCenter = new LineSegment2D(new System.Drawing.Point(0, (int) Math.Truncate(resized.Height*0.5)), new System.Drawing.Point(resized.Width, (int) Math.Truncate(resized.Height * 0.5)));
                             var vCenter = new LineSegment2D(new System.Drawing.Point((int)Math.Truncate(resized.Width * 0.5), 0), new System.Drawing.Point((int) Math.Truncate((resized.Width * 0.5)), resized.Height));
