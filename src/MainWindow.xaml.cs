@@ -14,7 +14,6 @@ using System.Windows.Shapes;
 using System.Windows.Input;
 using System.Configuration;
 using Microsoft.Win32;
-using System.Drawing;
 using Emgu.CV;
 using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
@@ -150,7 +149,7 @@ namespace VAP_GUI
                 // Dilating by 2 merges nearby fragments before blob labelling.
                 Emgu.CV.Image<Gray, byte> grayImg = img.InRange(new Bgr(0, viewModel.LowGreen, 0), new Bgr(255, viewModel.HiGreen, 255));
                 grayImg=grayImg.Dilate(2);
-                uint result_det = blobDetector.Detect(grayImg, blobs);
+                blobDetector.Detect(grayImg, blobs);
                 blobs.FilterByArea(viewModel.MinArea, viewModel.MaxArea);
                 Point centroid = new Point(-1, -1);
                 List<CvBlob> validBlobs = new List<CvBlob>();
@@ -276,7 +275,7 @@ namespace VAP_GUI
                 // growing blobs overall.
                 grayImg._Dilate(1);
                 grayImg._Erode(1);
-                uint result_det = blobDetector.Detect(grayImg, blobs);
+                blobDetector.Detect(grayImg, blobs);
                 blobs.FilterByArea(viewModel.MinArea, viewModel.MaxArea);
                 var validBlobs = new List<CvBlob>();
                 Point centroid = new Point(-1, -1);
@@ -653,7 +652,7 @@ namespace VAP_GUI
                     }
                 }
                 string timeStamp = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss");
-                var path = viewModel.Path + timeStamp + ".xlsx";
+                var path = viewModel.Path + timeStamp + fileExtension;
                 var excelFile = new FileInfo(path);
 
                 package.SaveAs(excelFile);
@@ -679,7 +678,7 @@ namespace VAP_GUI
                     // taken yet, the workbook is still saved without it.
                     try
                     {
-                        var picture = worksheetInfo.Drawings.AddPicture("bindiPicture", new FileInfo(viewModel.ScreenShotPath));
+                        worksheetInfo.Drawings.AddPicture("bindiPicture", new FileInfo(viewModel.ScreenShotPath));
                     }
                     catch
                     {

@@ -182,7 +182,7 @@ namespace VAP_GUI.Process
                         // Two dilation passes grow each spot so that nearby fragments merge into
                         // one blob before detection.
                         grayImage._Dilate(2);
-                        uint numbBlobs = detector.Detect(grayImage, blobs);
+                        detector.Detect(grayImage, blobs);
                         // Blobs outside MinArea..MaxArea are removed from the collection itself.
                         blobs.FilterByArea(viewModel.MinArea, viewModel.MaxArea);
 
@@ -278,7 +278,7 @@ namespace VAP_GUI.Process
                         resImage._Dilate(1);
                         resImage._Erode(1);
 
-                        uint numbBlobs = detector.Detect(resImage, blobs);
+                        detector.Detect(resImage, blobs);
                         blobs.FilterByArea(viewModel.MinArea, viewModel.MaxArea);
                         // The contours of the area-filtered blobs are drawn 2 px wide on a blank
                         // image.
@@ -291,7 +291,7 @@ namespace VAP_GUI.Process
                         // are not applied to this second result.
                         blobs.Clear();
                         using (var outlines = redImage.Convert<Gray, byte>())
-                            numbBlobs = detector.Detect(outlines, blobs);
+                            detector.Detect(outlines, blobs);
                         ICollection<CvBlob> resultingBlobs = blobs.Values;
 
                         if (viewModel.UseRatioFilter)
@@ -378,7 +378,7 @@ namespace VAP_GUI.Process
                         Image<Hsv, byte> resImage = new Image<Hsv, byte>(inputImage.ToBitmap());
                         Image<Gray, byte> grayImage = resImage.InRange(lowHsv, highHsv);
                         grayImage = grayImage.Dilate(2);
-                        uint numbBlobs = detector.Detect(grayImage, blobs);
+                        detector.Detect(grayImage, blobs);
                         blobs.FilterByArea(viewModel.MinArea, viewModel.MaxArea);
                         Image<Bgr, Byte> redImage = new Image<Bgr, Byte>(grayImage.ToBitmap());
                     

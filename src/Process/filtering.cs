@@ -45,7 +45,7 @@ namespace VAP_GUI.Process
             var extractedValues = new List<double>(capacity: values.Count);
             for (int i = 0; i < values.Count; i++)
             {
-                var temp = paddedValues.GetRange(i, width).Select(val => val).ToList();
+                var temp = paddedValues.GetRange(i, width);
                 temp.Sort();
                 extractedValues.Add(temp.ElementAt(halfWidth));
             }

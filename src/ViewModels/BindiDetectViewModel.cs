@@ -232,7 +232,7 @@ namespace VAP_GUI.ViewModels
                 croppedImg._Erode(1);
             }
 
-            uint count = blobDetector.Detect(croppedImg,blobs);
+            blobDetector.Detect(croppedImg,blobs);
 
             // For each marker, picks the nearest blob whose centroid lies within 11 pixels on both
             // axes; markers with no such blob are dropped.
@@ -251,8 +251,6 @@ namespace VAP_GUI.ViewModels
             {
                 MinArea = (int) (0.7 * minmaxList.Min((blob) => blob.Area));
                 MaxArea = (int)(1.25 * minmaxList.Max((blob) => blob.Area));
-                double ratiomax = minmaxList.Max((blob) => ImageHelper.CalculateRatio(blob.BoundingBox.Width, blob.BoundingBox.Height));
-
             }
             else
             {
