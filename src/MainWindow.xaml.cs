@@ -134,8 +134,8 @@ namespace VAP_GUI
             }
             // length 0 means the whole video, using the container's FrameCount. Null frames are
             // skipped, but they still use up an iteration.
-            int frame_time = length > 0 ? length : Convert.ToInt32(capture.GetCaptureProperty(CapProp.FrameCount));
-            for (int i = 0; i < frame_time; i++)
+            int frame_count = length > 0 ? length : Convert.ToInt32(capture.GetCaptureProperty(CapProp.FrameCount));
+            for (int i = 0; i < frame_count; i++)
             {
                 Mat frame = capture.QueryFrame();
                 // A null frame is skipped before the frame-0 branch runs, so tracks are created
@@ -254,8 +254,8 @@ namespace VAP_GUI
             {
                 capture.QueryFrame();
             }
-            int frame_time = length > 0 ? length : Convert.ToInt32(capture.GetCaptureProperty(CapProp.FrameCount));
-            for (int i = 0; i < frame_time; i++)
+            int frame_count = length > 0 ? length : Convert.ToInt32(capture.GetCaptureProperty(CapProp.FrameCount));
+            for (int i = 0; i < frame_count; i++)
             {
                 Mat frame = capture.QueryFrame();
                 if (frame is null)
